@@ -1,0 +1,188 @@
+using Current.Models;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace Current.ViewModels
+{
+    internal class BoatLaunchViewModel : BaseViewModel
+    {
+        private HttpClient _httpClientData;
+
+
+        public ObservableCollection<BoatLaunch> BoatLaunches { get; set; }
+        public List<BoatLaunch> BoatLaunchesList { get; set; }
+
+        public BoatLaunchViewModel()
+        {
+            // The geo: URI asks a maps app to search for the "lat,long" text passed as the
+            // argument.
+            OpenMapCommand = new Command<string>((arg) => Launcher.OpenAsync("geo:0,0?q=" + arg));        
+            BoatLaunches = new ObservableCollection<BoatLaunch>();
+
+            LoadBoatLaunchData();
+            fillBoatLaunches();
+        }
+
+        public ICommand OpenMapCommand { private set; get; }
+
+        /// <summary>
+        /// Toggling flips both the expanded state and the bold title, so the two always change
+        /// together.
+        /// </summary>
+        internal void HideOrShowBoatLaunch(BoatLaunch boatLaunch)
+        {
+            boatLaunch.IsVisible = !boatLaunch.IsVisible;
+            if (boatLaunch.Selected == FontAttributes.None)
+                boatLaunch.Selected = FontAttributes.Bold;
+            else
+                boatLaunch.Selected = FontAttributes.None;
+
+            UpdateBoatLaunches(boatLaunch);
+            
+        }
+
+        private void UpdateBoatLaunches(BoatLaunch boatLaunch)
+        {
+            // Removing the item and inserting it again at the same index makes the list view
+            // redraw that row.
+            int index = BoatLaunches.IndexOf(boatLaunch);
+            BoatLaunches.Remove(boatLaunch);
+            BoatLaunches.Insert(index, boatLaunch);
+        }
+
+
+        private void fillBoatLaunches()
+        {
+        }
+
+
+        public delegate void JsonProcessorCallback(JObject jsonContent);
+        public delegate void OnErrorCallback(string errorMessage);
+
+        /// <summary>
+        /// Runs the download on a background task and reports through the returned task: true when
+        /// the JSON was parsed and processed, false after the error callback ran. Exceptions never
+        /// reach the caller.
+        /// </summary>
+        protected Task<bool> LoadRemoteData(HttpClient httpClient, string uriPath, JsonProcessorCallback processJson, OnErrorCallback handleError, string errorMarker)
+        {
+            string errorActivity = "loading remote data object";
+
+            TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
+
+            Task _ = Task.Factory.StartNew(async () =>
+            {
+                try
+                {
+                    // errorActivity is updated before each step so the error message names the
+                    // step that failed.
+                    errorActivity = "getting remote data object from the cloud";
+                    HttpResponseMessage response = await httpClient.GetAsync(uriPath);
+                    if (response.IsSuccessStatusCode)
+                    {
+                        errorActivity = "parsing downloaded data object";
+                        // processJson runs on the background thread, so anything it changes that
+                        // the UI is bound to is changed off the UI thread.
+                        JObject jsonContent = JObject.Parse(await response.Content.ReadAsStringAsync());
+                        processJson(jsonContent);
+                        tcs.SetResult(true);
+                    }
+                    else
+                    {
+                        handleError($"An error occurred while {errorActivity} for {errorMarker}: {response.StatusCode}");
+                        tcs.SetResult(false);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    handleError($"An error occurred while {errorActivity} for {errorMarker}: {ex.Message}");
+                    tcs.SetResult(false);
+                }
+            });
+            return tcs.Task;
+
+        }
+
+        protected Task<bool> LoadBoatLaunchData()
+        {
+            _httpClientData = new HttpClient();
+            _httpClientData.BaseAddress = new Uri("https://waterlevels.example");
+            _httpClientData.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
+            _httpClientData.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+            return LoadRemoteData(_httpClientData, "/static/data/boatLaunchData.json", (jsonContent =>
+            {
+
+                // Each child of Items is one point of interest. Only those whose Name contains
+                // "Boat Launch" become entries.
+                JEnumerable<JToken> boatLaunchTokens = jsonContent.SelectToken("$.getBoatLaunchPOIElement.Content.Items").Children();
+
+                BoatLaunchesList = new List<BoatLaunch>();
+
+                // Query the whole structure and construct requested data structures
+                foreach (var poiTypeToken in boatLaunchTokens)
+                {
+                    // A launch with any missing or unparsable attribute is dropped on its own, so
+                    // the rest of the list still loads.
+                    try
+                    {
+                        string poiType = poiTypeToken["Name"].ToString();                        
+                        if (poiType.Contains("Boat Launch"))
+                        {                            
+                            string boatLaunchPath = poiTypeToken["Path"].ToString();                            
+                            // The ID is the text after the last backslash of Path; for "a\\b\\L12"
+                            // it is "L12". Without a backslash the whole path is used.
+                            string boatLaunchPathID = boatLaunchPath.Substring(boatLaunchPath.LastIndexOf("\\") + 1, boatLaunchPath.Length - boatLaunchPath.LastIndexOf("\\") - 1);                            
+
+                            BoatLaunch boatLaunch = new BoatLaunch();
+                            // Every attribute is found by a full path built from the launch ID
+                            // plus "|" and the attribute name. A missing match gives null and
+                            // throws, which skips the launch.
+                            boatLaunch.Title = jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Location Name')].Value.Value").ToString();
+                            // double.Parse uses the current culture, and the value is rounded to
+                            // one decimal: 512.347 becomes "512.3 ft".
+                            boatLaunch.EndOfRampElevation = Math.Round(double.Parse(jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|End of Ramp Elevation')].Value.Value").ToString()), 1).ToString() + " ft";
+                            boatLaunch.FeeRequired = bool.Parse(jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Fee Required')].Value.Value").ToString());
+                            boatLaunch.Location = jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Latitude')].Value.Value").ToString() + "," + jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Longitude')].Value.Value").ToString();
+                            boatLaunch.LaunchType = jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Launch Type')].Value.Value").ToString();
+                            // Only the exact string "True" counts as open. Any other value shows
+                            // CLOSED.
+                            boatLaunch.OpenOrClosed = jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Open Status')].Value.Value").ToString() == "True" ? "OPEN" : "CLOSED";
+                            boatLaunch.GeneralLocation = jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|General Location')].Value.Value").ToString();
+                            boatLaunch.DepthOfWater = Math.Round(double.Parse(jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Water Depth at End of Ramp')].Value.Value").ToString()), 1).ToString() + " ft";
+                            // A trailing "*" marks launches that charge a fee. The space is added
+                            // even when there is no fee.
+                            boatLaunch.TitleFeeRequired = boatLaunch.Title + " " + (boatLaunch.FeeRequired ? "*" : "");
+                            boatLaunch.Selected = FontAttributes.None;                         
+                            BoatLaunchesList.Add(boatLaunch);
+                        }
+                    }
+                    catch(Exception)
+                    {
+                    }
+                }
+
+                // Sort relies on BoatLaunch's own comparison and throws if it defines none.
+                BoatLaunchesList.Sort();
+
+                // Entries are added one at a time, so the bound list raises a change for each one.
+                foreach (var boatLaunch in BoatLaunchesList)
+                {
+                    BoatLaunches.Add(boatLaunch);
+                }
+
+            }), (errorDetail) =>
+            {
+            }, "boatlaunch data");
+        }
+
+    }
+}
