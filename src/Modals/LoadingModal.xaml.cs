@@ -5,9 +5,6 @@ using Xamarin.Forms.Xaml;
 using Current.Services;
 using Current.ViewModels;
 using Current.Controls;
-using Current.Lib;
-using Current.Lib.FormsControls.Primitives;
-using Current.Lib.FormsControls.Touchables;
 using SkiaSharp.Views.Forms;
 using SkiaSharp;
 
@@ -41,9 +38,8 @@ namespace Current.Modals
             Console.WriteLine("LoadingModal:OnAppearing()");
             base.OnAppearing();
 
-            // Result is always true here, so OnAppearing always closes the modal and the error
-            // branch never runs.
-            bool result = true;
+            // Loads through the view model as LoadingPage does; on failure the error modal shows.
+            bool result = _viewModel.DownloadData();
             Console.WriteLine("LoadingModal:OnAppearing():@_.GetData->result: "+result);
             if (!result) ShowErrorModal();
             else

@@ -65,57 +65,10 @@ namespace Current.ViewModels
         }
 
 
-        public delegate void JsonProcessorCallback(JObject jsonContent);
-        public delegate void OnErrorCallback(string errorMessage);
-
-        /// <summary>
-        /// Runs the download on a background task and reports through the returned task: true when
-        /// the JSON was parsed and processed, false after the error callback ran. Exceptions never
-        /// reach the caller.
-        /// </summary>
-        protected Task<bool> LoadRemoteData(HttpClient httpClient, string uriPath, JsonProcessorCallback processJson, OnErrorCallback handleError, string errorMarker)
-        {
-            string errorActivity = "loading remote data object";
-
-            TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
-
-            Task _ = Task.Factory.StartNew(async () =>
-            {
-                try
-                {
-                    // errorActivity is updated before each step so the error message names the
-                    // step that failed.
-                    errorActivity = "getting remote data object from the cloud";
-                    HttpResponseMessage response = await httpClient.GetAsync(uriPath);
-                    if (response.IsSuccessStatusCode)
-                    {
-                        errorActivity = "parsing downloaded data object";
-                        // processJson runs on the background thread, so anything it changes that
-                        // the UI is bound to is changed off the UI thread.
-                        JObject jsonContent = JObject.Parse(await response.Content.ReadAsStringAsync());
-                        processJson(jsonContent);
-                        tcs.SetResult(true);
-                    }
-                    else
-                    {
-                        handleError($"An error occurred while {errorActivity} for {errorMarker}: {response.StatusCode}");
-                        tcs.SetResult(false);
-                    }
-                }
-                catch (Exception ex)
-                {
-                    handleError($"An error occurred while {errorActivity} for {errorMarker}: {ex.Message}");
-                    tcs.SetResult(false);
-                }
-            });
-            return tcs.Task;
-
-        }
-
         protected Task<bool> LoadBoatLaunchData()
         {
             _httpClientData = new HttpClient();
-            _httpClientData.BaseAddress = new Uri("https://waterlevels.example");
+            _httpClientData.BaseAddress = DataAddress("https://waterlevels.example");
             _httpClientData.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
             _httpClientData.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             return LoadRemoteData(_httpClientData, "/static/data/boatLaunchData.json", (jsonContent =>

@@ -1,11 +1,8 @@
 using System;
 
-using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
-using Microsoft.AppCenter.Crashes;
 
 using Current.Models;
-using Current.Utility;
 using Current.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

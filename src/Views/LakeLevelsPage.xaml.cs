@@ -12,6 +12,7 @@ using SkiaSharp;
 using System.Runtime.CompilerServices;
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.AppCenter.Analytics;
+using Xamarin.Forms.Xaml;
 
 namespace Current.Views
 {
@@ -88,10 +89,9 @@ namespace Current.Views
 
             EventHandler tappedReading = delegate (object sender, EventArgs e)
             {
-                // Compares the UTC date against the selected date's fields, so near midnight the
-                // "today" message can disagree with the local-time endOfToday used when the date
-                // changes.
-                if (DateTime.UtcNow.Year == _.SelectedDateTime.Year && DateTime.UtcNow.Month == _.SelectedDateTime.Month && DateTime.UtcNow.Day == _.SelectedDateTime.Day)
+                // Compares the local date against the selected date's fields, as endOfToday does
+                // when the date changes.
+                if (DateTime.Now.Year == _.SelectedDateTime.Year && DateTime.Now.Month == _.SelectedDateTime.Month && DateTime.Now.Day == _.SelectedDateTime.Day)
                 {
                     DisplayAlert(
                         "Actual Current Elevation",
@@ -101,7 +101,7 @@ namespace Current.Views
                         "OK"
                     );
                 }
-                else if (_.SelectedDateTime.CompareTo(DateTime.UtcNow) < 0)
+                else if (_.SelectedDateTime.CompareTo(DateTime.Now) < 0)
                 {
                     DisplayAlert(
                         "Actual Past Elevation",
@@ -111,7 +111,7 @@ namespace Current.Views
                         "OK"
                     );
                 }
-                else if (_.SelectedDateTime.CompareTo(DateTime.UtcNow) > 0)
+                else if (_.SelectedDateTime.CompareTo(DateTime.Now) > 0)
                 {
                     DisplayAlert(
                         "Forecasted Elevation",
@@ -193,6 +193,7 @@ namespace Current.Views
             Gauge.HeightAboveRange = 32d + safeAreaInsets.Top;
             Gauge.HeightBelowRange = 266d + safeAreaInsets.Bottom;
             Gauge.Render();
+            PaintBlocks();
 
             // The 0.5 offset centres the lines on the half-pixel of the gauge's ticks.
             _.MaxLineY = Gauge.GetYForValue(Gauge.RangeTopValue) - 0.5d;
@@ -358,6 +359,23 @@ namespace Current.Views
             return PaintBlock(top, bottom, colors, blendMode, new SKCanvasView());
         }
 
+        /// <summary>
+        /// The canvas paints a vertical gradient of the colours from top to bottom.
+        /// </summary>
+        private static SKCanvasView PaintBlock(double top, double bottom, SKColor[] colors, SKBlendMode blendMode, SKCanvasView canvasView)
+        {
+            canvasView.PaintSurface += (sender, args) =>
+            {
+                using (SKPaint paint = new SKPaint())
+                {
+                    paint.Shader = SKShader.CreateLinearGradient(new SKPoint(0, (float)top), new SKPoint(0, (float)bottom), colors, null, SKShaderTileMode.Clamp);
+                    paint.BlendMode = blendMode;
+                    args.Surface.Canvas.DrawRect(args.Info.Rect, paint);
+                }
+            };
+            return canvasView;
+        }
+
         private void ChangeReading(DataPointRange newDataPointRange, DataPoint newDataPoint)
         {
             _.SetReading(newDataPointRange, newDataPoint);
@@ -400,6 +418,24 @@ namespace Current.Views
                 Gauge.ChangeReading((newReadingLow + newReadingHigh) / 2d);
                 Gauge.ChangeReadingRange((newReadingLow + newReadingHigh) / 2d, (newReadingLow + newReadingHigh) / 2d);
             }
+        }
+
+        /// <summary>
+        /// Moves the indicator, level line, big number and range numbers to the new reading over
+        /// AnimationTime() and repaints the gauge.
+        /// </summary>
+        private async Task ChangeReadingAnimated(DataPointRange newDataPointRange, DataPoint newDataPoint)
+        {
+            VisualElement[] moving = { ForecastIndicator, LevelLine, BigNumber, NumberTop, NumberBottom };
+            double[] fromY = moving.Select(element => element.TranslationY).ToArray();
+            ChangeReading(newDataPointRange, newDataPoint);
+            Gauge.Mask();
+            await Task.WhenAll(moving.Select((element, i) =>
+            {
+                double toY = element.TranslationY;
+                element.TranslationY = fromY[i];
+                return element.TranslateTo(element.TranslationX, toY, AnimationTime());
+            }));
         }
 
         private Task ChangeReadingAnimated(DataPoint newDataPoint)

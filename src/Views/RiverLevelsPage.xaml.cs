@@ -1,7 +1,6 @@
 using Current.Modals;
 using Current.ViewModels;
 using Microsoft.AppCenter.Analytics;
-using Microsoft.AppCenter.Crashes;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
