@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using Current.Modals;
 using Current.ViewModels;
+using Current.Views;
 using Host;
 using Xamarin.Forms;
 using Xunit;
@@ -111,6 +113,75 @@ namespace Current.Tests
             DataServer.Down();
             Assert.False(viewModel.DownloadData());
             Assert.Contains("getting remote data object from the cloud for lake level data", viewModel.ErrorDetail);
+        }
+
+        private static LakeLevelsViewModel ViewModelOf(Phone phone)
+        {
+            return (LakeLevelsViewModel)phone.TopPage.BindingContext;
+        }
+
+        [Fact]
+        public void LakeLevelsLoadsDrawsAndShowsTheReadingOfEachSelectedDate()
+        {
+            using (new DataServer())
+            {
+                Phone phone = new Phone(TextWriter.Null);
+                phone.Start(new App());
+                string screen = phone.Run("tap Lake Levels");
+                Assert.IsType<LakeLevelsPage>(phone.TopPage);
+                LakeLevelsViewModel viewModel = ViewModelOf(phone);
+                Assert.True(viewModel.Loaded && viewModel.Drawn);
+                Assert.Contains("ALERT: About lake level data", screen);
+                Assert.Contains(viewModel.ReadingValue.ToString("#,##0.#"), phone.Run("tap Ok"));
+
+                phone.Run("tap DEC '26");
+                screen = phone.Run("tap 10");
+                Assert.Equal(PastDay, viewModel.SelectedDateTime);
+                Assert.False(viewModel.ShowingRange);
+                string pastReading = viewModel.GetDataPointByDate(PastDay).Value.ToString("#,##0.#");
+                Assert.Contains("\n" + pastReading + "\n", screen);
+                Assert.Contains("ALERT: Actual Past Elevation / Average of measurements on Dec 10 was " + pastReading, phone.Run("tap " + pastReading));
+                phone.Run("tap OK");
+
+                Assert.Contains("ALERT: Maximum and Minimum / Our hydro project operating license allows a range from 1,078 to 1,100.", phone.Run("tap MAXIMUM"));
+                phone.Run("tap OK");
+
+                phone.Run("tap FEB '27");
+                Assert.Equal(new DateTime(2027, 2, 10), viewModel.SelectedDateTime);
+                Assert.True(viewModel.ShowingRange);
+                DataPointRange range = viewModel.GetDataPointRangeByDate(viewModel.SelectedDateTime);
+                Assert.Equal((range.LowValue, range.HighValue), (viewModel.ReadingValueLow, viewModel.ReadingValueHigh));
+                Assert.Contains("ALERT: Forecasted Range / Our recent forecast shows a 90% chance that elevations on Feb 10 will fall within " + range.LowValue.ToString("#,##0.#") + " to " + range.HighValue.ToString("#,##0.#") + " feet.", phone.Run("tap ▼"));
+                phone.Run("tap OK");
+
+                phone.Run("tap JAN '27");
+                screen = phone.Run("tap 1");
+                Assert.Equal(TargetDay, viewModel.SelectedDateTime);
+                Assert.True(viewModel.ShowingTargetDate);
+                Assert.Contains("\n✓\n1,087\n", screen);
+                Assert.Contains("ALERT: Target Elevation / By January 01, we aim to reach 1,087 feet.", phone.Run("tap 1,087"));
+                phone.Run("tap OK");
+
+                Assert.Contains("Launcher: https://www.lakeutility.example/parks-and-recreation/lake-levels", phone.Run("tap Lake Elevation Information"));
+            }
+        }
+
+        [Fact]
+        public void WithTheServerDownTheErrorModalShowsAndRetryLoadsAgain()
+        {
+            Phone phone = new Phone(TextWriter.Null);
+            phone.Start(new App());
+            DataServer.Down();
+            string screen = phone.Run("tap Lake Levels");
+            Assert.IsType<FatalErrorModal>(phone.TopPage);
+            Assert.Contains("An error occurred while getting remote data object from the cloud for lake level data", screen);
+
+            using (new DataServer())
+            {
+                phone.Run("tap Retry");
+                Assert.IsType<LakeLevelsPage>(phone.TopPage);
+                Assert.True(ViewModelOf(phone).Drawn);
+            }
         }
     }
 }
