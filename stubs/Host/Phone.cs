@@ -32,7 +32,7 @@ namespace Host
         readonly LoopContext context;
         readonly Tee tee;
         readonly List<Page> modals = new List<Page>();
-        readonly List<object> alerts = new List<object>();
+        readonly List<AlertArguments> alerts = new List<AlertArguments>();
         readonly ConditionalWeakTable<Element, object> attached = new ConditionalWeakTable<Element, object>();
         readonly ConditionalWeakTable<WebView, StrongBox<string>> webStatus = new ConditionalWeakTable<WebView, StrongBox<string>>();
         long lastActivity, lastTick;
@@ -78,11 +78,9 @@ namespace Host
             if (current != null)
             {
                 MessagingCenter.Unsubscribe<Page, AlertArguments>(current, Page.AlertSignalName);
-                MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(current, Page.ActionSheetSignalName);
             }
             current = this;
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => alerts.Add(args));
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => alerts.Add(args));
         }
 
         // ---- public API ----
@@ -427,13 +425,13 @@ namespace Host
         static Exception NoGlobalNavigation() =>
             new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
 
-        // ---- alerts and action sheets ----
+        // ---- alerts ----
 
-        object OpenAlert
+        AlertArguments OpenAlert
         {
             get
             {
-                alerts.RemoveAll(a => a is AlertArguments alert ? alert.Result.Task.IsCompleted : ((ActionSheetArguments)a).Result.Task.IsCompleted);
+                alerts.RemoveAll(alert => alert.Result.Task.IsCompleted);
                 return alerts.FirstOrDefault();
             }
         }

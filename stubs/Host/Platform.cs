@@ -76,13 +76,6 @@ namespace Host
                     size = new Size(s.Width + pad.HorizontalThickness, Math.Max(40, s.Height + pad.VerticalThickness));
                     break;
                 }
-                case InputView input:
-                {
-                    string text = (input as Entry)?.Text ?? (input as Editor)?.Text;
-                    var s = MeasureText(string.IsNullOrEmpty(text) ? input.Placeholder : text, ((IFontElement)input).FontSize, widthConstraint - 16, 1);
-                    size = new Size(Math.Max(100, s.Width + 16), s.Height + 16);
-                    break;
-                }
                 default:
                     size = new Size(40, 40);
                     break;

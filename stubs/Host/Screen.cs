@@ -144,19 +144,12 @@ namespace Host
                 foreach (var child in Children(page)) Print(child, 0, screen);
             }
 
-            switch (OpenAlert)
+            var alert = OpenAlert;
+            if (alert != null)
             {
-                case AlertArguments alert:
-                    screen.AppendLine("ALERT: " + alert.Title + " / " + alert.Message);
-                    if (alert.Accept != null) AlertButton(screen, alert.Accept, () => alert.SetResult(true));
-                    if (alert.Cancel != null) AlertButton(screen, alert.Cancel, () => alert.SetResult(false));
-                    break;
-                case ActionSheetArguments sheet:
-                    screen.AppendLine("ACTION SHEET: " + sheet.Title);
-                    var buttons = new[] { sheet.Destruction }.Concat(sheet.Buttons ?? new string[0]).Concat(new[] { sheet.Cancel });
-                    foreach (var button in buttons.Where(b => b != null).ToList())
-                        AlertButton(screen, button, () => sheet.SetResult(button));
-                    break;
+                screen.AppendLine("ALERT: " + alert.Title + " / " + alert.Message);
+                if (alert.Accept != null) AlertButton(screen, alert.Accept, () => alert.SetResult(true));
+                if (alert.Cancel != null) AlertButton(screen, alert.Cancel, () => alert.SetResult(false));
             }
             return screen.ToString();
         }
@@ -184,11 +177,6 @@ namespace Host
                     if (!string.IsNullOrWhiteSpace(button.Text)) Line(screen, indent, button.Text, button);
                     else NameLine(screen, indent, name, button);
                     return;
-                case InputView input:
-                    string text = (input as Entry)?.Text ?? (input as Editor)?.Text;
-                    if (!string.IsNullOrEmpty(text)) Line(screen, indent, text, input);
-                    else NameLine(screen, indent, name ?? input.Placeholder, input);
-                    return;
                 case WebView web:
                     NameLine(screen, indent, name, web);
                     if (web.Source is HtmlWebViewSource html) Line(screen, indent, HtmlText(html.Html), web);
@@ -197,27 +185,12 @@ namespace Host
                 case ListView list:
                     NameLine(screen, indent, name, list);
                     if (list.HeaderElement != null) Print(list.HeaderElement, indent, screen);
-                    foreach (var cell in list.TemplatedItems) PrintCell(cell, indent + 2, screen);
+                    foreach (var cell in list.TemplatedItems.OfType<ViewCell>()) Print(cell.View, indent + 2, screen);
                     if (list.FooterElement != null) Print(list.FooterElement, indent, screen);
                     return;
             }
             NameLine(screen, indent, name, element);
             foreach (var child in Children(element)) Print(child, indent, screen);
-        }
-
-        void PrintCell(Cell cell, int indent, StringBuilder screen)
-        {
-            if (!cell.IsEnabled && cell is TextCell) return;
-            switch (cell)
-            {
-                case ViewCell viewCell:
-                    if (viewCell.View != null) Print(viewCell.View, indent, screen);
-                    break;
-                case TextCell textCell:
-                    Line(screen, indent, textCell.Text, cell);
-                    Line(screen, indent, textCell.Detail, cell);
-                    break;
-            }
         }
 
         void NameLine(StringBuilder screen, int indent, string name, Element element)
