@@ -40,7 +40,7 @@ namespace Current.ViewModels
         /// The base address of every download: the CURRENT_DATA_URL setting when it is set, else
         /// the address written in the view model.
         /// </summary>
-        protected static Uri DataAddress(string codeAddress)
+        private static Uri DataAddress(string codeAddress)
         {
             return new Uri(Environment.GetEnvironmentVariable("CURRENT_DATA_URL") ?? codeAddress);
         }

@@ -67,10 +67,7 @@ namespace Current.ViewModels
 
         protected Task<bool> LoadBoatLaunchData()
         {
-            _httpClientData = new HttpClient();
-            _httpClientData.BaseAddress = DataAddress("https://waterlevels.example");
-            _httpClientData.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
-            _httpClientData.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+            _httpClientData = CreateDataClient("https://waterlevels.example");
             return LoadRemoteData(_httpClientData, "/static/data/boatLaunchData.json", (jsonContent =>
             {
 

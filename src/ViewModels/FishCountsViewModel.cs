@@ -19,8 +19,8 @@ namespace Current.ViewModels
 	class FishCountsViewModel : BaseViewModel
     {
         /// <summary>
-        /// Created inside LoadFishCountData with base address, gzip and JSON headers, so it is
-        /// unset until that call runs.
+        /// Created inside LoadFishCountData by CreateDataClient, with base address, gzip and JSON
+        /// headers, so it is unset until that call runs.
         /// </summary>
         private HttpClient _httpClientData;
 
@@ -119,12 +119,7 @@ namespace Current.ViewModels
 	    /// </summary>
 	    protected Task<bool> LoadFishCountData()
 	    {
-            _httpClientData = new HttpClient();
-            _httpClientData.BaseAddress = DataAddress("https://levels.utility.example");
-	        _httpClientData.DefaultRequestHeaders.AcceptEncoding
-	            .Add(new StringWithQualityHeaderValue("gzip"));
-            _httpClientData.DefaultRequestHeaders.Accept
-                .Add(new MediaTypeWithQualityHeaderValue("application/json"));
+            _httpClientData = CreateDataClient("https://levels.utility.example");
 
 	        // new Guid() is the all-zero Guid, so this query string stays the same on every
 	        // request.
