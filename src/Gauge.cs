@@ -163,7 +163,7 @@ namespace Current
             for (int i = 0; i < Ticks.Count; i++) { 
                 Tick thisTick = Ticks[i];
 
-                RowDefinitions.Add(new RowDefinition { Height = new GridLength(segmentHeight / SegmentMultiple + 1) });
+                RowDefinitions.Add(new RowDefinition { Height = new GridLength(divisionHeight) });
 
                 if (thisTick.Major) {
                     Children.Add(DrawTick(Color.White, 0.5, 20), 0, i);
@@ -230,7 +230,7 @@ namespace Current
                     
                     if (vY < FadeInTo)
                     {
-                        opacity = (byte)System.Math.Floor(255 * vY / FadeInTo);
+                        opacity = (byte)System.Math.Floor(255 * (vY - FadeInFrom) / (FadeInTo - FadeInFrom));
                     }
 
                     if (vY > FadeOutFrom)
@@ -320,7 +320,7 @@ namespace Current
                 return Ticks[Ticks.Count - 1].Value; 
             }
             
-            return (((Ticks[0].Y - y) / divisionHeight) + (Ticks[0].Value)) + 0.5;
+            return ((((y - Ticks[0].Y) / divisionHeight) - 0.5) * ordering) + Ticks[0].Value;
         }
         public double GetFractionForValue(double value)
         {

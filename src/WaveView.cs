@@ -67,11 +67,11 @@ namespace Current
 
         public void Draw()
         {
-            // A zero width defaults to the screen width, divided by WavesPerScreen when that is
-            // non-zero.
+            // A zero width defaults to the screen width in device-independent units, divided by
+            // WavesPerScreen when that is non-zero.
             if (WaveWidth.Equals(0))
             {
-                WaveWidth = (float)_Display.Width;
+                WaveWidth = (float)(_Display.Width / _Display.Density);
                 if (!WavesPerScreen.Equals(0)) {
                     WaveWidth /= WavesPerScreen;
                 }
@@ -110,7 +110,7 @@ namespace Current
                 nextX += actualWaveWidth;
             }
 
-            wavePath.LineTo(nextX, nextY + actualWaveHeight);
+            wavePath.LineTo(x, nextY + actualWaveHeight);
             wavePath.LineTo(actualWaveLeft, nextY + actualWaveHeight);
 
             // Colours are parsed only once; changing ColorTop later has no effect.

@@ -101,8 +101,8 @@ namespace Current.ViewModels
                     if (response.IsSuccessStatusCode)
                     {
                         errorActivity = "parsing downloaded data object";
-                        // processJson runs on the background thread, so anything it changes that
-                        // the UI is bound to is changed off the UI thread.
+                        // processJson runs on the background thread, so it hands what the UI is
+                        // bound to over to the UI thread.
                         JObject jsonContent = JObject.Parse(await response.Content.ReadAsStringAsync());
                         processJson(jsonContent);
                         tcs.SetResult(true);

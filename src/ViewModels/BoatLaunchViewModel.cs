@@ -97,17 +97,17 @@ namespace Current.ViewModels
                             // plus "|" and the attribute name. A missing match gives null and
                             // throws, which skips the launch.
                             boatLaunch.Title = jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Location Name')].Value.Value").ToString();
-                            // double.Parse uses the current culture, and the value is rounded to
-                            // one decimal: 512.347 becomes "512.3 ft".
-                            boatLaunch.EndOfRampElevation = Math.Round(double.Parse(jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|End of Ramp Elevation')].Value.Value").ToString()), 1).ToString() + " ft";
+                            // The feed's dot decimals are read whatever the phone's culture, and
+                            // the value is rounded to one decimal: 512.347 becomes "512.3 ft".
+                            boatLaunch.EndOfRampElevation = Math.Round(jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|End of Ramp Elevation')].Value.Value").ToObject<double>(), 1).ToString() + " ft";
                             boatLaunch.FeeRequired = bool.Parse(jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Fee Required')].Value.Value").ToString());
-                            boatLaunch.Location = jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Latitude')].Value.Value").ToString() + "," + jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Longitude')].Value.Value").ToString();
+                            boatLaunch.Location = jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Latitude')].Value.Value").ToObject<string>() + "," + jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Longitude')].Value.Value").ToObject<string>();
                             boatLaunch.LaunchType = jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Launch Type')].Value.Value").ToString();
                             // Only the exact string "True" counts as open. Any other value shows
                             // CLOSED.
                             boatLaunch.OpenOrClosed = jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Open Status')].Value.Value").ToString() == "True" ? "OPEN" : "CLOSED";
                             boatLaunch.GeneralLocation = jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|General Location')].Value.Value").ToString();
-                            boatLaunch.DepthOfWater = Math.Round(double.Parse(jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Water Depth at End of Ramp')].Value.Value").ToString()), 1).ToString() + " ft";
+                            boatLaunch.DepthOfWater = Math.Round(jsonContent.SelectToken($"$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Water Elevations\\\\{boatLaunchPathID}|Water Depth at End of Ramp')].Value.Value").ToObject<double>(), 1).ToString() + " ft";
                             // A trailing "*" marks launches that charge a fee. The space is added
                             // even when there is no fee.
                             boatLaunch.TitleFeeRequired = boatLaunch.Title + " " + (boatLaunch.FeeRequired ? "*" : "");
@@ -123,11 +123,15 @@ namespace Current.ViewModels
                 // Sort relies on BoatLaunch's own comparison and throws if it defines none.
                 BoatLaunchesList.Sort();
 
-                // Entries are added one at a time, so the bound list raises a change for each one.
-                foreach (var boatLaunch in BoatLaunchesList)
+                // Entries are added one at a time on the main thread, so the bound list raises a
+                // change for each one there.
+                Device.BeginInvokeOnMainThread(() =>
                 {
-                    BoatLaunches.Add(boatLaunch);
-                }
+                    foreach (var boatLaunch in BoatLaunchesList)
+                    {
+                        BoatLaunches.Add(boatLaunch);
+                    }
+                });
 
             }), (errorDetail) =>
             {

@@ -121,9 +121,8 @@ namespace Current.ViewModels
 	    {
             _httpClientData = CreateDataClient("https://levels.utility.example");
 
-	        // new Guid() is the all-zero Guid, so this query string stays the same on every
-	        // request.
-	        return LoadRemoteData(_httpClientData, "/static/data/fishCountData.json?GUID=" + new Guid(), jsonContent =>
+	        // A new Guid on every request keeps caches from answering with earlier counts.
+	        return LoadRemoteData(_httpClientData, "/static/data/fishCountData.json?GUID=" + Guid.NewGuid(), jsonContent =>
 	            {
 	                // Parse the content and build out the fish count data set
 	                jsonContent.SelectToken("$.getAttributeValues.Content.Items").Children();
@@ -157,9 +156,10 @@ namespace Current.ViewModels
 		            // The date comes from the timestamp of the yearly lamprey reading, so every
 		            // count in the section is labelled with that one value.
 		            fishCounts.countDate = jsonContent.SelectToken("$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Fish Counts\\\\Rock Island\\\\Yearly|Lamprey Adult')].Value.Timestamp").ToObject<DateTime>().ToShortDateString();
-			        // This callback runs on the worker task, so the collection is changed off the
-			        // UI thread.
-			        FishCountsCollection.Add(fishCounts);
+			        // This callback runs on the worker task, so each section is handed to the UI
+			        // thread to be added.
+			        Models.FishCounts rockIslandCounts = fishCounts;
+			        Device.BeginInvokeOnMainThread(() => FishCountsCollection.Add(rockIslandCounts));
 
 		            // Same paths as above with the Rocky Reach folder; the order of Add calls sets
 		            // the section order on the page.
@@ -182,7 +182,7 @@ namespace Current.ViewModels
 		            fishCounts.lampreyAdultDayCount = jsonContent.SelectToken("$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Fish Counts\\\\Rocky Reach\\\\Daily|Lamprey Adult')].Value.Value").ToObject<int>().ToString("#,##0");
 		            fishCounts.lampreyAdultYTDCount = jsonContent.SelectToken("$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Fish Counts\\\\Rocky Reach\\\\Yearly|Lamprey Adult')].Value.Value").ToObject<int>().ToString("#,##0");
 		            fishCounts.countDate = jsonContent.SelectToken("$.getAttributeValues.Content.Items[*].Content.Items[?(@.Path=='\\\\\\\\ARMADILLO\\\\External Data\\\\Fish Counts\\\\Rocky Reach\\\\Yearly|Lamprey Adult')].Value.Timestamp").ToObject<DateTime>().ToShortDateString();
-		            FishCountsCollection.Add(fishCounts);
+		            Device.BeginInvokeOnMainThread(() => FishCountsCollection.Add(fishCounts));
 	            }, errorDetail =>
 	            {
 	            }, "fishcount data");

@@ -55,7 +55,7 @@ namespace Current.ViewModels
                     riverFlow.Date4 = riverFlow.flows[3, 0]; riverFlow.Time4 = riverFlow.flows[3, 1]; riverFlow.Flow4 = riverFlow.flows[3, 2];
                     riverFlow.Date5 = riverFlow.flows[4, 0]; riverFlow.Time5 = riverFlow.flows[4, 1]; riverFlow.Flow5 = riverFlow.flows[4, 2];
                     riverFlow.Date6 = riverFlow.flows[5, 0]; riverFlow.Time6 = riverFlow.flows[5, 1]; riverFlow.Flow6 = riverFlow.flows[5, 2];
-                    RiverFlowCollection.Add(riverFlow);
+                    Device.BeginInvokeOnMainThread(() => RiverFlowCollection.Add(riverFlow));
                 }
             }, errorDetail =>
             {

@@ -41,12 +41,13 @@ namespace Current.ViewModels
             {
                 foreach (var element in AttributeValues(jsonContent, "River Levels").GroupBy(value => value.Element).ToList())
                 {
-                    POICollection.Add(new POI
+                    POI poi = new POI
                     {
                         Name = element.Key,
                         Type = element.First(value => value.Attribute == "Type").Value.ToString(),
                         Level = element.First(value => value.Attribute == "Level").Value.ToObject<double>().ToString("#,##0.0")
-                    });
+                    };
+                    Device.BeginInvokeOnMainThread(() => POICollection.Add(poi));
                 }
             }, errorDetail =>
             {

@@ -41,13 +41,14 @@ namespace Current.ViewModels
                 foreach (var site in AttributeValues(jsonContent, "Water Temperatures").Where(value => value.Attribute == "Temperature").GroupBy(value => value.Element).ToList())
                 {
                     double celsius = site.OrderByDescending(value => value.Timestamp).First().Value.ToObject<double>();
-                    WaterTempCollection.Add(new WaterTemp
+                    WaterTemp waterTemp = new WaterTemp
                     {
                         Title = site.Key,
                         Selected = FontAttributes.None,
                         Temp = celsius.ToString("0.0") + " °C",
                         TempF = (celsius * 9 / 5 + 32).ToString("0.0") + " °F"
-                    });
+                    };
+                    Device.BeginInvokeOnMainThread(() => WaterTempCollection.Add(waterTemp));
                 }
             }, errorDetail =>
             {

@@ -39,7 +39,7 @@ namespace Current.Views
         {
             if (canTouch == true)
             {
-                canTouch = true;
+                canTouch = false;
                 switch (Device.RuntimePlatform)
                 {
                     case Device.iOS:

@@ -26,7 +26,7 @@ namespace Current.Views
 
         public async void OnInfoGlyphClicked(System.Object sender, System.EventArgs args)
         {
-            Analytics.TrackEvent("Boat Launch Info Page Opened");
+            Analytics.TrackEvent("Fish Counts Info Page Opened");
             await Launcher.OpenAsync("https://www.utility.example/environment/fish-and-wildlife/fish-counts");
         }
 

@@ -13,10 +13,10 @@ namespace Current.Tests
 {
     public class ControlsTests
     {
-        private static Gauge RenderedGauge(Phone phone, double height)
+        private static Gauge RenderedGauge(Phone phone, double height, double top = 1100, double bottom = 1078)
         {
             AbsoluteLayout parent = new AbsoluteLayout { HeightRequest = height };
-            Gauge gauge = new Gauge { RangeTopValue = 1100, RangeBottomValue = 1078, HeightAboveRange = 32, HeightBelowRange = 266 };
+            Gauge gauge = new Gauge { RangeTopValue = top, RangeBottomValue = bottom, HeightAboveRange = 32, HeightBelowRange = 266 };
             AbsoluteLayout.SetLayoutBounds(gauge, new Rectangle(0, 0, 1, 1));
             AbsoluteLayout.SetLayoutFlags(gauge, AbsoluteLayoutFlags.All);
             parent.Children.Add(gauge);
@@ -39,7 +39,11 @@ namespace Current.Tests
             Assert.Equal(1100d, gauge.GetValueForFraction(51d / 720d), 6);
             Assert.Equal(1105d, gauge.GetValueForFraction(-1));
             Assert.Equal(1055d, gauge.GetValueForFraction(2));
-            Assert.Contains(gauge.Children.OfType<Label>(), label => label.Text == "1,100");
+            Label label1080 = gauge.Children.OfType<Label>().Single(label => label.Text == "1,080");
+            Assert.Equal(gauge.GetYForValue(1080), label1080.Y + gauge.firstTickY + label1080.Height / 2);
+
+            Gauge upsideDown = RenderedGauge(new Phone(TextWriter.Null), 720, 1078, 1100);
+            Assert.Equal(1090d, upsideDown.GetValueForFraction(upsideDown.GetFractionForValue(1090)), 6);
 
             Gauge tooShort = RenderedGauge(new Phone(TextWriter.Null), 300);
             Assert.Equal(0d, tooShort.GetValueForFraction(0.5));
@@ -151,22 +155,35 @@ namespace Current.Tests
             public void Paint(SKSurface surface, SKImageInfo info) => OnPaintSurface(new SKPaintSurfaceEventArgs(surface, info));
         }
 
+        private static SKBitmap Painted(PaintedWave wave, SKImageInfo info)
+        {
+            SKBitmap bitmap = new SKBitmap(info);
+            using (SKSurface surface = SKSurface.Create(info))
+            {
+                wave.Paint(surface, info);
+                surface.ReadPixels(info, bitmap.GetPixels(), info.RowBytes, 0, 0);
+            }
+            return bitmap;
+        }
+
         [Fact]
         public void WaveViewDrawsItsWaveOnTheCanvas()
         {
             new Phone(TextWriter.Null);
             PaintedWave wave = new PaintedWave { WaveTop = 10, WaveHeight = 10, WaveWidth = 40, Monochrome = true, ColorTop = "#FF0000" };
-            SKImageInfo info = new SKImageInfo(300, 200);
-            using (SKSurface surface = SKSurface.Create(info))
-            using (SKBitmap bitmap = new SKBitmap(info))
+            float density = (float)Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Density;
+            using (SKBitmap bitmap = Painted(wave, new SKImageInfo(300, 200)))
             {
-                wave.Paint(surface, info);
-                surface.ReadPixels(info, bitmap.GetPixels(), info.RowBytes, 0, 0);
-
                 Assert.True(wave.isDrawn);
-                float density = (float)Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Density;
                 Assert.Equal(SKColors.Red, bitmap.GetPixel(5, (int)(25 * density)));
                 Assert.Equal(0, bitmap.GetPixel(5, (int)(5 * density)).Alpha);
+            }
+
+            // With no width, one wave spans the screen: its crest is at the screen's middle.
+            PaintedWave screenWide = new PaintedWave { WaveTop = 10, WaveHeight = 10, WavesPerScreen = 1, Monochrome = true, ColorTop = "#FF0000" };
+            using (SKBitmap bitmap = Painted(screenWide, new SKImageInfo(1080, 100)))
+            {
+                Assert.Equal(SKColors.Red, bitmap.GetPixel(540, (int)(11 * density)));
             }
         }
     }

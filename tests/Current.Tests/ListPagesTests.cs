@@ -1,3 +1,7 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Current.Models;
@@ -46,14 +50,50 @@ namespace Current.Tests
         }
 
         [Fact]
-        public void ALaunchWithAMissingAttributeIsLeftOut()
+        public void ALaunchWithAMissingAttributeIsLeftOutWhateverTheCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (new DataServer())
+                {
+                    Phone phone = OpenTile("Boat Launches");
+                    BoatLaunchViewModel viewModel = (BoatLaunchViewModel)phone.TopPage.BindingContext;
+                    Assert.Equal(5, viewModel.BoatLaunches.Count);
+                    Assert.DoesNotContain(viewModel.BoatLaunches, launch => launch.Title == "Eagle Bend");
+                    BoatLaunch lakeside = viewModel.BoatLaunches.Single(launch => launch.Title == "Lakeside Park");
+                    Assert.Equal(("1079,4 ft", "9,8 ft", "47.8412,-120.0103"), (lakeside.EndOfRampElevation, lakeside.DepthOfWater, lakeside.Location));
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void ListsFillOnTheMainThread()
         {
             using (new DataServer())
             {
-                Phone phone = OpenTile("Boat Launches");
-                BoatLaunchViewModel viewModel = (BoatLaunchViewModel)phone.TopPage.BindingContext;
-                Assert.Equal(5, viewModel.BoatLaunches.Count);
-                Assert.DoesNotContain(viewModel.BoatLaunches, launch => launch.Title == "Eagle Bend");
+                Phone phone = new Phone(TextWriter.Null);
+                List<ICollection> lists = new List<ICollection>();
+                bool offTheMainThread = false;
+                void Watch(ICollection list)
+                {
+                    lists.Add(list);
+                    ((INotifyCollectionChanged)list).CollectionChanged += (sender, e) => offTheMainThread |= Device.IsInvokeRequired;
+                }
+                Watch(new BoatLaunchViewModel().BoatLaunches);
+                Watch(new FishCountsViewModel().FishCountsCollection);
+                Watch(new RiverFlowViewModel().RiverFlowCollection);
+                Watch(new WaterTempViewModel().WaterTempCollection);
+                Watch(new RiverLevelsViewModel().POICollection);
+                phone.WaitIdle();
+
+                Assert.All(lists, list => Assert.NotEmpty(list));
+                Assert.False(offTheMainThread);
             }
         }
 
