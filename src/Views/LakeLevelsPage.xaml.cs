@@ -33,7 +33,7 @@ namespace Current.Views
 
         private bool dataLoaded = false;
         private bool dataLoading = false;
-        private LakeLevelsViewModel _;
+        private LakeLevelsViewModel _viewModel;
         /// <summary>
         /// Read once per process from the main display and used to convert layout units to canvas
         /// pixels in PaintBlocks.
@@ -45,14 +45,14 @@ namespace Current.Views
 		{
 			InitializeComponent();
             LayoutWrapper = BaseLayoutWrapper;
-            _ = new LakeLevelsViewModel(Gauge);
-            BindingContext = _;
+            _viewModel = new LakeLevelsViewModel(Gauge);
+            BindingContext = _viewModel;
 
             // The app sends "LoadData" to restart loading; the loading flag is set and layout
             // forced before the await so the loading state shows first.
             MessagingCenter.Subscribe<Current.App>(this, "LoadData", async app =>
             {
-                _.IsLoading = true;
+                _viewModel.IsLoading = true;
                 ForceLayout();
                 Console.WriteLine("LakeLevelsPage:LoadData<Message>");
                 await LoadData();
@@ -78,9 +78,9 @@ namespace Current.Views
                 DisplayAlert(
                     "Forecasted Range",
                     string.Format("Our recent forecast shows a 90% chance that elevations on {0} will fall within {1} to {2} feet.",
-                        _.SelectedDateTime.ToString("MMM d"),
-                        _.ReadingValueLow.ToString("#,##0.#"),
-                        _.ReadingValueHigh.ToString("#,##0.#")),
+                        _viewModel.SelectedDateTime.ToString("MMM d"),
+                        _viewModel.ReadingValueLow.ToString("#,##0.#"),
+                        _viewModel.ReadingValueHigh.ToString("#,##0.#")),
                     "OK"
                 );
             };
@@ -91,34 +91,34 @@ namespace Current.Views
             {
                 // Compares the local date against the selected date's fields, as endOfToday does
                 // when the date changes.
-                if (DateTime.Now.Year == _.SelectedDateTime.Year && DateTime.Now.Month == _.SelectedDateTime.Month && DateTime.Now.Day == _.SelectedDateTime.Day)
+                if (DateTime.Now.Year == _viewModel.SelectedDateTime.Year && DateTime.Now.Month == _viewModel.SelectedDateTime.Month && DateTime.Now.Day == _viewModel.SelectedDateTime.Day)
                 {
                     DisplayAlert(
                         "Actual Current Elevation",
                         string.Format("Average measurements gathered so far today is {0} .",
-                            _.ReadingValue.ToString("#,##0.#"),
-                            _.SelectedDateTime.ToString("D")),
+                            _viewModel.ReadingValue.ToString("#,##0.#"),
+                            _viewModel.SelectedDateTime.ToString("D")),
                         "OK"
                     );
                 }
-                else if (_.SelectedDateTime.CompareTo(DateTime.Now) < 0)
+                else if (_viewModel.SelectedDateTime.CompareTo(DateTime.Now) < 0)
                 {
                     DisplayAlert(
                         "Actual Past Elevation",
                         string.Format("Average of measurements on {1} was {0}",
-                            _.ReadingValue.ToString("#,##0.#"),
-                            _.SelectedDateTime.ToString("MMM d")),
+                            _viewModel.ReadingValue.ToString("#,##0.#"),
+                            _viewModel.SelectedDateTime.ToString("MMM d")),
                         "OK"
                     );
                 }
-                else if (_.SelectedDateTime.CompareTo(DateTime.Now) > 0)
+                else if (_viewModel.SelectedDateTime.CompareTo(DateTime.Now) > 0)
                 {
                     DisplayAlert(
                         "Forecasted Elevation",
                         string.Format("{0} feet is an estimate of the average elevation for {1} based on our {2} forecast.",
-                            _.ReadingValue.ToString("#,##0.#"),
-                            _.SelectedDateTime.ToString("D"),
-                            _.ForecastExpectedAverageDataPoints[0].Date.ToString("m")),
+                            _viewModel.ReadingValue.ToString("#,##0.#"),
+                            _viewModel.SelectedDateTime.ToString("D"),
+                            _viewModel.ForecastExpectedAverageDataPoints[0].Date.ToString("m")),
                         "OK"
                     );
                 }
@@ -128,7 +128,7 @@ namespace Current.Views
             AddTouchOverlay(TargetLabelFrame, delegate (object sender, EventArgs e) {
                 DisplayAlert(
                     "Target Elevation",
-                    "By " + _.SelectedDateTime.ToString("m") + ", we aim to reach " + _.TargetValue.ToString("#,##0.#") + " feet.",
+                    "By " + _viewModel.SelectedDateTime.ToString("m") + ", we aim to reach " + _viewModel.TargetValue.ToString("#,##0.#") + " feet.",
                     "OK"
                 );
             });
@@ -140,13 +140,13 @@ namespace Current.Views
         /// </summary>
         protected async Task<bool> LoadData()
         {
-            if (!_.Loaded)
+            if (!_viewModel.Loaded)
             {
-                LoadingPage loadingPage = new LoadingPage("Loading Data", _);
+                LoadingPage loadingPage = new LoadingPage("Loading Data", _viewModel);
                 await Navigation.PushModalAsync(loadingPage, animated: false);
-                if (_.ErrorDetail != "")
+                if (_viewModel.ErrorDetail != "")
                 {
-                    Console.WriteLine(_.ErrorDetail);
+                    Console.WriteLine(_viewModel.ErrorDetail);
                     return false;
                 }
             }
@@ -168,7 +168,7 @@ namespace Current.Views
                 dataLoading = false;
             }
             // Draw layout after data is loaded, but wait for the page to be sized appropriately.
-            if (dataLoaded && !_.Drawn && Width > -1)
+            if (dataLoaded && !_viewModel.Drawn && Width > -1)
             {
                 DrawUI();
             }
@@ -177,12 +177,12 @@ namespace Current.Views
         protected async void DrawUI()
         {
             // Cleared first so a partly finished draw is not reported as done.
-            _.Drawn = false;
+            _viewModel.Drawn = false;
 
             CalculateSafeArea();
             // Pads the date controls by the bottom inset so they clear the home indicator area.
             DateControls.Padding = new Thickness(0, 0, 0, safeAreaInsets.Bottom);
-            _.Drawn = true;
+            _viewModel.Drawn = true;
 
             MainLayout.WidthRequest = Width;
             MainLayout.HeightRequest = Height;
@@ -196,8 +196,8 @@ namespace Current.Views
             PaintBlocks();
 
             // The 0.5 offset centres the lines on the half-pixel of the gauge's ticks.
-            _.MaxLineY = Gauge.GetYForValue(Gauge.RangeTopValue) - 0.5d;
-            _.MinLineY = Gauge.GetYForValue(Gauge.RangeBottomValue) - 0.5d;
+            _viewModel.MaxLineY = Gauge.GetYForValue(Gauge.RangeTopValue) - 0.5d;
+            _viewModel.MinLineY = Gauge.GetYForValue(Gauge.RangeBottomValue) - 0.5d;
 
             DaySelector.OnValueChange = OnDayChange;
             // Day and Value are both set because Value is zero-based: the 5th of the month is
@@ -212,15 +212,15 @@ namespace Current.Views
             MonthSelector.Start();
 
             // The first reading is applied without animation using today's data.
-            DataPointRange dataPointRange = _.GetDataPointRangeByDate(DateTime.Now);
-            DataPoint dataPoint = _.GetDataPointByDate(DateTime.Now);
+            DataPointRange dataPointRange = _viewModel.GetDataPointRangeByDate(DateTime.Now);
+            DataPoint dataPoint = _viewModel.GetDataPointByDate(DateTime.Now);
             ChangeReading(dataPointRange, dataPoint);
 
             // The layout wrapper starts at opacity 0 in XAML and fades in only after everything is
             // positioned.
             await LayoutWrapper.FadeTo(1);
 
-            _.Drawn = true;
+            _viewModel.Drawn = true;
             await DisplayAlert(
                 "About lake level data",
                 "Forecasted lake levels are estimates based on available information and are subject to change at any time. Lake levels are managed to reach a balance between operating objectives and target elevations contained in the federal operating license. Lake Levels are measured in feet above sea level at Tordetia, WA. Visit www.lakeutility.example/lake to learn more.",
@@ -242,7 +242,7 @@ namespace Current.Views
 
         protected async Task OnChangeDate(DateTime newDateTime)
         {
-            DataPoint dataPoint = _.GetDataPointByDate(newDateTime);
+            DataPoint dataPoint = _viewModel.GetDataPointByDate(newDateTime);
             if (dataPoint == null) return;
             // Measured points show a single number; forecast points show the high/low range.
             if (dataPoint.Actual)
@@ -258,7 +258,7 @@ namespace Current.Views
             // after it gets the forecast range, and today or earlier shows a single reading.
             if (newDateTime > endOfToday)
             {
-                DataPointRange dataPointRange = _.GetDataPointRangeByDate(newDateTime);
+                DataPointRange dataPointRange = _viewModel.GetDataPointRangeByDate(newDateTime);
                 // With no forecast range for a future date the reading is left unchanged, even
                 // though ShowRange may already have run above.
                 if (dataPointRange == null) return;
@@ -287,32 +287,32 @@ namespace Current.Views
 
             // Assumes DaySelector.Day fits the new month after the rebuild above; a day past the
             // month's end would make this constructor throw.
-            _.SelectedDateTime = new DateTime(MonthSelector.Year, MonthSelector.Month, DaySelector.Day);
-            await OnChangeDate(_.SelectedDateTime);
+            _viewModel.SelectedDateTime = new DateTime(MonthSelector.Year, MonthSelector.Month, DaySelector.Day);
+            await OnChangeDate(_viewModel.SelectedDateTime);
         }
 
         protected async void OnDayChange(int value)
         {
-            _.SelectedDateTime = new DateTime(MonthSelector.Year, MonthSelector.Month, DaySelector.Day);
-            await OnChangeDate(_.SelectedDateTime);
+            _viewModel.SelectedDateTime = new DateTime(MonthSelector.Year, MonthSelector.Month, DaySelector.Day);
+            await OnChangeDate(_viewModel.SelectedDateTime);
         }
 
         protected void ShowRange()
         {
             // ShowRange and HideRange act only when the state really changes, so ActivateWaves is
             // not repeated for the same state.
-            if (!_.ShowingRange)
+            if (!_viewModel.ShowingRange)
             {
-                _.ShowingRange = true;
+                _viewModel.ShowingRange = true;
                 ActivateWaves();
             }
         }
 
         protected void HideRange()
         {
-            if (_.ShowingRange)
+            if (_viewModel.ShowingRange)
             {
-                _.ShowingRange = false;
+                _viewModel.ShowingRange = false;
                 ActivateWaves();
             }
         }
@@ -378,13 +378,13 @@ namespace Current.Views
 
         private void ChangeReading(DataPointRange newDataPointRange, DataPoint newDataPoint)
         {
-            _.SetReading(newDataPointRange, newDataPoint);
-            double newReading = _.ReadingFraction;
-            double newReadingLow = _.ReadingFractionLow;
-            double newReadingHigh = _.ReadingFractionHigh;
-            double newReadingY = _.ReadingY;
-            double newReadingYLow = _.ReadingYLow;
-            double newReadingYHigh = _.ReadingYHigh;
+            _viewModel.SetReading(newDataPointRange, newDataPoint);
+            double newReading = _viewModel.ReadingFraction;
+            double newReadingLow = _viewModel.ReadingFractionLow;
+            double newReadingHigh = _viewModel.ReadingFractionHigh;
+            double newReadingY = _viewModel.ReadingY;
+            double newReadingYLow = _viewModel.ReadingYLow;
+            double newReadingYHigh = _viewModel.ReadingYHigh;
 
             // The indicator is centred on the reading line by subtracting half its height; the
             // high/low labels are centred on their lines the same way.
@@ -410,8 +410,8 @@ namespace Current.Views
             {
                 // With only a range, the midpoint stands in for the reading: a low of 0.4 and a
                 // high of 0.6 give 0.5.
-                Gauge.ChangeReading((_.ReadingFractionLow + _.ReadingFractionHigh) / 2d);
-                Gauge.ChangeReadingRange(_.ReadingFractionLow, _.ReadingFractionHigh);
+                Gauge.ChangeReading((_viewModel.ReadingFractionLow + _viewModel.ReadingFractionHigh) / 2d);
+                Gauge.ChangeReadingRange(_viewModel.ReadingFractionLow, _viewModel.ReadingFractionHigh);
             }
             else
             {
