@@ -218,7 +218,7 @@ namespace Current
         //Get the percentage of scroll progress that would cause the content to be in a centered state, based on the given item
         public double GetScrollPercentageOfItem(Item item)
         {
-            return (double)item.Index / (double)(Items.Count - 1);
+            return (double)item.Index / (Items.Count - 1);
         }
 
         //Get the current scroll position that would cause the content to be in a centered state, based on the given item
@@ -269,7 +269,7 @@ namespace Current
             // For example, a width of 375 gives 93 for the selected button, 61.5 one away and 30
             // two away. On Android the peak is 45.
             double fontSizeAdjust = Math.Floor(Width * 0.25);
-            if (Device.RuntimePlatform == "Android") {
+            if (Device.RuntimePlatform == Device.Android) {
                 fontSizeAdjust = Math.Floor(Width * 0.12);
             }
             //Determine buttons in proximity

@@ -61,9 +61,9 @@ namespace Current
 
                 // Items are round buttons as wide as they are tall. The label shows the last two
                 // digits of the year, which assumes a four-digit year.
-                Button c = new Button { Text = itemNames[i] + " \'" + years[i].ToString().Substring(2, 2), TextColor = Color, BorderColor = Color, BackgroundColor = Color.Red.MultiplyAlpha(0), BorderWidth = 1, HeightRequest = innerHeight, WidthRequest = innerHeight, CornerRadius = (int)System.Math.Floor((innerHeight + 1)/2) };
-                Items.Children.Add(c, i, 0);
-                c.Clicked += OnItemClicked;
+                Button button = new Button { Text = itemNames[i] + " \'" + years[i].ToString().Substring(2, 2), TextColor = Color, BorderColor = Color, BackgroundColor = Color.Red.MultiplyAlpha(0), BorderWidth = 1, HeightRequest = innerHeight, WidthRequest = innerHeight, CornerRadius = (int)System.Math.Floor((innerHeight + 1)/2) };
+                Items.Children.Add(button, i, 0);
+                button.Clicked += OnItemClicked;
             }
 
             Content = Items;
@@ -116,7 +116,7 @@ namespace Current
         /// </summary>
         private double CalculateScrollX(int itemIndex)
         {
-            return (((double)itemIndex / (double)(ItemQuantity - 1)) * (innerWidth - outerWidth));
+            return (((double)itemIndex / (ItemQuantity - 1)) * (innerWidth - outerWidth));
         }
 
         private int CalculateSelectedIndex(double scrollX)
@@ -175,22 +175,22 @@ namespace Current
                     opacity = opacityMin; 
                 }
 
-                ((Button)Items.Children[i]).Opacity = opacity;
+                Items.Children[i].Opacity = opacity;
             }
         }
 
         private async void OnItemClicked(object sender, EventArgs args)
         {
-            Button t = (Button)sender;
+            Button button = (Button)sender;
 
             // The constant 7 is used as the item gap; the estimate also assumes 12 items, hence
             // the 11 below.
-            double itemProgreeToDestination = (t.X - 7) / innerWidth;
-            double scrollProgreeToDestination = (t.X - 7 + ((itemWidth + 7) * itemProgreeToDestination)) / innerWidth;
+            double itemProgressToDestination = (button.X - 7) / innerWidth;
+            double scrollProgressToDestination = (button.X - 7 + ((itemWidth + 7) * itemProgressToDestination)) / innerWidth;
                 
-             double scrollPosition = System.Math.Round(scrollProgreeToDestination * scrollRange );
+             double scrollPosition = System.Math.Round(scrollProgressToDestination * scrollRange );
 
-            if (System.Math.Abs(System.Math.Round(itemProgreeToDestination * 11) - Value) >= 1) { 
+            if (System.Math.Abs(System.Math.Round(itemProgressToDestination * 11) - Value) >= 1) { 
                 
                 // Suppresses Scrolled during the animated jump so intermediate indices aren't
                 // selected. The final scroll, one pixel further, runs with events on and selects
@@ -198,10 +198,10 @@ namespace Current
                 scrollEventsDisabled = true;
 
                 switch (Device.RuntimePlatform) {
-                    case "iOS":
+                    case Device.iOS:
                         await this.ScrollToAsync(scrollPosition - 1, 0, true);
                         break;
-                    case "Android":
+                    case Device.Android:
                         await this.ScrollToAsync(scrollPosition - 1, 0, false);
                         break;
                     default:
@@ -212,10 +212,10 @@ namespace Current
                 await this.ScrollToAsync(scrollPosition, 0, false);
             } else {
                 switch (Device.RuntimePlatform) {
-                    case "iOS":
+                    case Device.iOS:
                         await this.ScrollToAsync(scrollPosition, 0, true);
                         break;
-                    case "Android":
+                    case Device.Android:
                         await this.ScrollToAsync(scrollPosition, 0, false);
                         break;
                     default:
