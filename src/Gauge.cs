@@ -125,7 +125,7 @@ namespace Current
                 {
                     // Ticks outside the range are created but flagged not visible; Render ignores
                     // the flag and draws by Major only.
-                    bool visible = (y >= firstTickInRangeY && y <= lastTickInRangeY) ? true : false;
+                    bool visible = y >= firstTickInRangeY && y <= lastTickInRangeY;
                     double value;
                     bool major = false;
                     
@@ -216,11 +216,11 @@ namespace Current
                 {
                     // Child Y is grid-relative; adding firstTickY converts it to view coordinates,
                     // measured at the child's centre.
-                    vY = ((BoxView)v).Y + firstTickY + (((BoxView)v).Height / 2);
+                    vY = v.Y + firstTickY + (v.Height / 2);
                 }
                 else if (v is Label)
                 {
-                    vY = ((Label)v).Y + firstTickY + (((Label)v).Height / 2);
+                    vY = v.Y + firstTickY + (v.Height / 2);
                 }
 
                 // Outside FadeInFrom..FadeOutTo opacity stays 0. The fade-out check runs second
@@ -239,17 +239,17 @@ namespace Current
                     }
                 }
 
-                Color color = Color.FromRgba(255, 255, 255, (int)opacity);
+                Color color = Color.FromRgba(255, 255, 255, opacity);
                 // Ticks above the reading are drawn black, those below white, and those within
                 // SegmentMultiple pixels of it grey.
                 if (vY < readingY)
                 {
-                    color = Color.FromRgba(0, 0, 0, (int)opacity);
+                    color = Color.FromRgba(0, 0, 0, opacity);
                 }
 
                 if (System.Math.Abs(vY - readingY) < SegmentMultiple)
                 {
-                    color = Color.FromRgba(128, 128, 128, (int)opacity);
+                    color = Color.FromRgba(128, 128, 128, opacity);
                 }
 
                 // When a range is set, ticks inside it and one multiple around it are hidden, and

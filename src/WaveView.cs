@@ -229,7 +229,7 @@ namespace Current
 
                 wPrior = wDouble;
 
-                float segLength = segLengthBase + (float)w * growSegmentBy; ;
+                float segLength = segLengthBase + (float)w * growSegmentBy;
 
                 if (segLength > 0 && HasWobble && painted)
                 {

@@ -46,7 +46,7 @@ namespace Current.Views
                         // On iOS the page type goes through WidgetRootPage inside a transparent
                         // navigation page, pushed without animation; OnPopped closes the whole
                         // modal.
-                        NavigationPage navigationPage = new NavigationPage((Page)new WidgetRootPage(pageType));
+                        NavigationPage navigationPage = new NavigationPage(new WidgetRootPage(pageType));
                         navigationPage.BackgroundColor = Color.Transparent;
                         navigationPage.Popped += OnPopped;
                         await Navigation.PushModalAsync(navigationPage, false);

@@ -337,7 +337,7 @@ namespace Current.Views
             {
                 args.Surface.Canvas.DrawLine(
                     new SKPoint(0, (float)(MonthBackground.Height - 0.5) * pixelDensity),
-                    new SKPoint((float)args.Info.Width, (float)(MonthBackground.Height - 0.5) * pixelDensity),
+                    new SKPoint(args.Info.Width, (float)(MonthBackground.Height - 0.5) * pixelDensity),
                     new SKPaint()
                     {
                         Color = SKColor.Parse("284F7E"),
