@@ -212,14 +212,10 @@ namespace Current
                 double vY = 0;
                 byte opacity = 0;
 
-                if (v is BoxView)
+                if (v is BoxView || v is Label)
                 {
                     // Child Y is grid-relative; adding firstTickY converts it to view coordinates,
                     // measured at the child's centre.
-                    vY = v.Y + firstTickY + (v.Height / 2);
-                }
-                else if (v is Label)
-                {
                     vY = v.Y + firstTickY + (v.Height / 2);
                 }
 
